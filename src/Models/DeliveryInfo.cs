@@ -5,7 +5,7 @@ using System.Net;
 using Acr.UserDialogs;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using FusionClientApp.HttpWebRequestExtensions;
+using static FusionClientApp.HttpWebRequestExtensions;
 
 namespace FusionClientApp.Models
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using FusionClientApp.Models;
 using DeliveryBusiness;
+using ItemView = FusionClientApp.Models.ItemView;
 
 namespace FusionClientApp.ViewModels
 {

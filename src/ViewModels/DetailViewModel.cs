@@ -6,6 +6,7 @@ using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
+using Plugin.Messaging;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -242,7 +243,7 @@ namespace FusionClientApp.ViewModels
                     DeliveryStatus = (int)status,
                     
                     Latitude = System.Convert.ToDecimal(position.Latitude),
-                    Note = status == DeliveryStatus.PartialDelivery
+                    Note = status == DeliveryStatus.PartialDelivery || status == DeliveryStatus.Note
                         ? this.Note ?? string.Empty
                         : string.Empty,
                     Longtitude =  System.Convert.ToDecimal(position.Longitude),
@@ -250,18 +251,7 @@ namespace FusionClientApp.ViewModels
                     Weight = weight
                 };
 
-                // A note is sent only with PartialDelivery, with a null Note sent as an empty
-                // string. Every other status sends an empty note.
-                var statusModel = new DeliveryStatusModel()
-                {
-                    EventId = Item.EventId,
-                    DeliveryStatus = (int)status,
-                    Note = status == DeliveryStatus.PartialDelivery
-                        ? this.Note ?? string.Empty
-                        : string.Empty
-                };
-
-                var json = JsonConvert.SerializeObject(statusModel);
+                var json = JsonConvert.SerializeObject(eventView);
                 string putUrl = string.Format("{0}Delivery/Status", App.CurrentSettings.WebServiceUrl);
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(putUrl);
                 httpWebRequest.Method = HttpWebRequestExtensions.HttpMethod.Put;
@@ -324,6 +314,9 @@ namespace FusionClientApp.ViewModels
 
         public void CallCustomer()
         {
+            var dialer = CrossMessaging.Current.PhoneDialer;
+            if (dialer.CanMakePhoneCall)
+                dialer.MakePhoneCall(Item.Phone, Item.InCharge);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
+using Plugin.Messaging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -260,7 +261,7 @@ namespace FusionClientApp.ViewModels
                     StaffId = App.CurrentUser.StaffId,
                     DeliveryStatus = (int)status,
                     Latitude = System.Convert.ToDecimal(position.Latitude),
-                    Note = status == DeliveryStatus.PartialDelivery
+                    Note = status == DeliveryStatus.PartialDelivery || status == DeliveryStatus.POD
                         ? this.Note ?? string.Empty
                         : string.Empty,
                     Longtitude = System.Convert.ToDecimal(position.Longitude),
@@ -342,6 +343,9 @@ namespace FusionClientApp.ViewModels
 
         public void CallCustomer()
         {
+            var dialer = CrossMessaging.Current.PhoneDialer;
+            if (dialer.CanMakePhoneCall)
+                dialer.MakePhoneCall(Item.Phone, Item.InCharge);
         }
 
         public async void ShowMap()
@@ -354,7 +358,7 @@ namespace FusionClientApp.ViewModels
 
                 var label = (!String.IsNullOrEmpty(Item.Location)) ? Item.Location : " ";
 
-                await CrossExternalMaps.Current.NavigateTo(label, latitude, longtitude, NavigationType.Default);
+                await CrossExternalMaps.Current.NavigateTo(label, Item.Address1, Item.City, Item.State, Item.ZipCode, Item.Country, "", NavigationType.Default);
             }
             catch (Exception ex)
             {

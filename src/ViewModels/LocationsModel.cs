@@ -5,6 +5,7 @@ using System.Linq;
 using FusionClientApp.Models;
 using System.ComponentModel;
 using DeliveryBusiness;
+using ItemView = FusionClientApp.Models.ItemView;
 
 namespace FusionClientApp.ViewModels
 {
@@ -174,7 +175,7 @@ namespace FusionClientApp.ViewModels
                     App.TodaysDeliveries.Add(deliveryInfo);
 
                     var city = new ItemView();
-                    city.DriverName = item.Delivery.PickupDriver.TrimOrDefault();
+                    city.DriverName = deliveryInfo.DriverName;
                     city.Id = item.Delivery.RoomPk ?? 0;
                     city.LineOne = item.Location.TrimOrDefault();
                     city.LineTwo = item.EventName;

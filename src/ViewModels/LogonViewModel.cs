@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using FusionClientApp.Models;
-using FusionClientApp.HttpWebRequestExtensions;
+using static FusionClientApp.HttpWebRequestExtensions;
 using DeliveryBusiness;
 using Newtonsoft.Json;
 using System.Net;
@@ -115,7 +115,7 @@ namespace FusionClientApp.ViewModels
             try
             {
                 this.MessageText = "Logging in...";
-                var response = await request.GetResponseAsync();
+                var response = await request.HttpExtensions().GetResponseAsync();
 
                 if (response != null)
                 {
@@ -176,7 +176,7 @@ namespace FusionClientApp.ViewModels
             try
             {
                 this.MessageText = "Logging in...";
-                var response = await request.GetResponseAsync();
+                var response = await request.HttpExtensions().GetResponseAsync();
 
                 if (response != null)
                 {
@@ -243,7 +243,7 @@ namespace FusionClientApp.ViewModels
             UserDialogs.Instance.ShowLoading("Login...");
 
             var request = (HttpWebRequest)WebRequest.Create(
-                $"{"http://verification-service.example/api/"}Customer?id={Uri.EscapeDataString(this.EmailAddress ?? String.Empty)}&pwd={Uri.EscapeDataString(this.Password ?? String.Empty)}");
+                $"{App.CurrentSettings.VerificationServiceUrl}Customer?id={Uri.EscapeDataString(this.EmailAddress ?? String.Empty)}&pwd={Uri.EscapeDataString(this.Password ?? String.Empty)}");
             request.Method = HttpWebRequestExtensions.HttpMethod.Get;
             request.Accept = "application/json";
 
@@ -253,7 +253,7 @@ namespace FusionClientApp.ViewModels
             try
             {
                 this.MessageText = "Logging in...";
-                var response = await request.GetResponseAsync();
+                var response = await request.HttpExtensions().GetResponseAsync();
 
                 if (response != null)
                 {

@@ -134,13 +134,13 @@ namespace FusionClientApp.Views
 			}
 		}
 
-		void CarouselEvents_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+		void CarouselEvents_ItemSelected(object sender, CurrentItemChangedEventArgs e)
 		{
 			try
 			{
-				if (e.SelectedItem != null)
+				if (e.CurrentItem != null)
 				{
-					var item = (TodayAndFutureItemView)e.SelectedItem;
+					var item = (TodayAndFutureItemView)e.CurrentItem;
 					if (item != null)
 					{
 						// The carousel page is identified by its exact title text, so any title

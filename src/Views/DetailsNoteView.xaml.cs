@@ -7,13 +7,14 @@ namespace FusionClientApp.Views
     public partial class DetailsNoteView : ContentView
 	{
         /// <summary>
-        /// Static, so every instance shares one value, and accepting an empty note leaves the
-        /// previous note in place.
+        /// Static, so the page reads it after the view is removed. Each view starts with no note,
+        /// so cancelling or accepting an empty note sends nothing.
         /// </summary>
         public static string noteToSave { get; set; }
         public DetailsNoteView ()
 		{
 			InitializeComponent ();
+			noteToSave = null;
 		}
 
         private void CloseGrid()

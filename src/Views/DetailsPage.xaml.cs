@@ -236,7 +236,7 @@ namespace FusionClientApp.Views
                     return;
 
                 // Only a weight above zero triggers a weight update.
-                if (((ContentView)sender).GetType().Name.Contains("DetailsWeightView") && DetailsWeightView.weightToSave > 0)
+                if (e.Element.GetType().Name.Contains("DetailsWeightView") && DetailsWeightView.weightToSave > 0)
                 {
                     // The item keeps the exact weight, but the update sends it rounded up: 12.3 is
                     // sent as 13.
@@ -245,7 +245,7 @@ namespace FusionClientApp.Views
                 }
 
                 // Only a non-empty note triggers a note update.
-                if (((ContentView)sender).GetType().Name.Contains("DetailsNoteView") && !string.IsNullOrEmpty(DetailsNoteView.noteToSave))
+                if (e.Element.GetType().Name.Contains("DetailsNoteView") && !string.IsNullOrEmpty(DetailsNoteView.noteToSave))
                 {
                     ViewModel.Note = DetailsNoteView.noteToSave;
                     // The note travels through ViewModel.Note; the numeric value is unused and

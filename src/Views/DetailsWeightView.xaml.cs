@@ -9,18 +9,20 @@ namespace FusionClientApp.Views
     {
         /// <summary>
         /// Static, so the value outlives the view and is read by the page after the view is
-        /// removed.
+        /// removed. Each view starts with none.
         /// </summary>
         public static decimal weightToSave {get;set;}
 
         public DetailsWeightView()
         {
             InitializeComponent();
+            weightToSave = 0;
         }
 
         public DetailsWeightView(string ItemType)
         {
             InitializeComponent();
+            weightToSave = 0;
             // "D" gives the outbound wording; any other type, including null, gives inbound.
             lblText.Text = string.Format("Please enter the {0} weight:", ItemType == "D" ? "outbound" : "inbound");
         }
@@ -35,8 +37,8 @@ namespace FusionClientApp.Views
             try
             {
                 decimal weight;
-                // Text that is not a number, or is zero or negative, leaves weightToSave
-                // unchanged; the view still closes.
+                // Text that is not a number, or is zero or negative, leaves weightToSave at
+                // none; the view still closes.
                 if (decimal.TryParse(txtWeight.Text,out weight) && weight > 0)
                 {
                     weightToSave = weight;                    

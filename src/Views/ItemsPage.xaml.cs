@@ -1,5 +1,5 @@
 using FusionClientApp.DependencyServices_Portable;
-using FusionClientApp.Helper;
+using FusionClientApp.Helpers;
 using FusionClientApp.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -13,8 +13,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DeliveryBusiness;
 using FusionClientApp.Models;
-using FusionClientApp.HttpWebRequestExtensions;
+using static FusionClientApp.HttpWebRequestExtensions;
 using Acr.UserDialogs;
+using ItemView = DeliveryBusiness.ItemView;
 
 namespace FusionClientApp.Views
 {

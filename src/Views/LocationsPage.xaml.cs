@@ -104,15 +104,15 @@ namespace FusionClientApp.Views
             }
         }
 
-        private void CarouselEvents_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        private void CarouselEvents_ItemSelected(object sender, CurrentItemChangedEventArgs e)
         {
             try
             {
-                if (e.SelectedItem != null)
+                if (e.CurrentItem != null)
                 {
                     // A direct cast, so an item of another type throws and ends up in the alert
                     // rather than being skipped.
-                    var selected = (TodayAndFutureItemView)e.SelectedItem;
+                    var selected = (TodayAndFutureItemView)e.CurrentItem;
                     if (selected != null)
                     {
                         // Any title other than this exact, case-sensitive text counts as the

@@ -1,0 +1,8 @@
+namespace DeliveryBusiness
+{
+    public enum StoredFileType
+    {
+        Photo = 0,
+        Signature = 1
+    }
+}

@@ -1,0 +1,9 @@
+namespace FusionClientApp.Models
+{
+    public enum IsTodayPastFuture
+    {
+        Past = 0,
+        Today = 1,
+        Future = 2
+    }
+}

@@ -1,0 +1,9 @@
+namespace FusionClientApp.Models
+{
+    public enum SortType
+    {
+        Customer,
+        Time,
+        Driver
+    }
+}
