@@ -17,9 +17,12 @@ namespace StandInPlatform
     public static class Forms
     {
         static bool _initialized;
+        static readonly object AlertSubscriber = new object();
 
         /// <summary>
-        /// What Forms.Init does on a phone: sets the platform's services and the device idiom.
+        /// What Forms.Init does on a phone: sets the platform's services and the device idiom, and
+        /// takes the alerts: each is written to stdout as "Title: message" and answered with its
+        /// cancel button.
         /// </summary>
         public static void Init()
         {
@@ -29,6 +32,11 @@ namespace StandInPlatform
             Device.PlatformServices = new PlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            MessagingCenter.Subscribe<Page, AlertArguments>(AlertSubscriber, Page.AlertSignalName, (page, alert) =>
+            {
+                Console.WriteLine("{0}: {1}", alert.Title, alert.Message);
+                alert.SetResult(false);
+            });
         }
     }
 

@@ -1,10 +1,8 @@
 // Stand-in for the phone platform's application start (FormsAppCompatActivity.LoadApplication on
 // a phone): it starts the app and, as a phone's renderer does, enables each page it shows and
-// sends it Appearing and Disappearing. Alerts are written to stdout as "Title: message" and
-// answered with their cancel button.
+// sends it Appearing and Disappearing.
 using System;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace StandInPlatform
 {
@@ -12,11 +10,6 @@ namespace StandInPlatform
     {
         public void LoadApplication(Application application)
         {
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
-            {
-                Console.WriteLine("{0}: {1}", alert.Title, alert.Message);
-                alert.SetResult(false);
-            });
             application.SendStart();
             var navigation = application.MainPage as NavigationPage;
             if (navigation != null)

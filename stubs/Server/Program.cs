@@ -3,9 +3,17 @@
 using System;
 using System.IO;
 using System.Linq;
-using StandInServer;
 
-var app = ServerApp.Create(args, Path.Combine(AppContext.BaseDirectory, "data.json"));
-if (!args.Any(a => a.StartsWith("--urls")))
-    app.Urls.Add("http://127.0.0.1:5080");
-app.Run();
+namespace StandInServer
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var app = ServerApp.Create(args, Path.Combine(AppContext.BaseDirectory, "data.json"));
+            if (!args.Any(a => a.StartsWith("--urls")))
+                app.Urls.Add("http://127.0.0.1:5080");
+            app.Run();
+        }
+    }
+}
