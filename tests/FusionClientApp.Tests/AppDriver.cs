@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -168,22 +169,30 @@ namespace FusionClientApp.Tests
         }
 
         /// <summary>
-        /// Completes once the condition holds, checked now and at each change of the object.
+        /// Completes once the condition holds, checked now and at each change of the source, a
+        /// property or a collection.
         /// </summary>
-        public static Task Until(INotifyPropertyChanged source, Func<bool> condition)
+        public static Task Until(object source, Func<bool> condition)
         {
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            PropertyChangedEventHandler handler = null;
-            handler = (s, e) =>
+            var properties = source as INotifyPropertyChanged;
+            var collection = source as INotifyCollectionChanged;
+            PropertyChangedEventHandler onProperty = null;
+            NotifyCollectionChangedEventHandler onCollection = null;
+            Action check = () =>
             {
-                if (condition())
+                if (!done.Task.IsCompleted && condition())
                 {
-                    source.PropertyChanged -= handler;
+                    if (properties != null) properties.PropertyChanged -= onProperty;
+                    if (collection != null) collection.CollectionChanged -= onCollection;
                     done.TrySetResult(true);
                 }
             };
-            source.PropertyChanged += handler;
-            handler(source, new PropertyChangedEventArgs(null));
+            onProperty = (s, e) => check();
+            onCollection = (s, e) => check();
+            if (properties != null) properties.PropertyChanged += onProperty;
+            if (collection != null) collection.CollectionChanged += onCollection;
+            check();
             return done.Task.WaitAsync(Timeout);
         }
 
