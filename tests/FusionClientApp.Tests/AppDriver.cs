@@ -33,6 +33,16 @@ namespace FusionClientApp.Tests
         }
 
         WebApplication _server;
+        readonly TextWriter _stdout = Console.Out;
+        readonly StringWriter _output = new StringWriter();
+
+        /// <summary>
+        /// What the app and its stand-ins wrote to stdout since the start.
+        /// </summary>
+        public string Output
+        {
+            get { lock (_output) return _output.ToString(); }
+        }
         public Store Store { get; private set; }
         public App App { get; private set; }
         public string ServerUrl { get; private set; }
@@ -42,6 +52,7 @@ namespace FusionClientApp.Tests
         public static async Task<AppDriver> StartAsync()
         {
             var driver = new AppDriver();
+            Console.SetOut(TextWriter.Synchronized(driver._output));
             driver._server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" }, Path.Combine(AppContext.BaseDirectory, "data.json"));
             await driver._server.StartAsync();
             driver.Store = driver._server.Services.GetRequiredService<Store>();
@@ -76,6 +87,7 @@ namespace FusionClientApp.Tests
         {
             await _server.StopAsync();
             await _server.DisposeAsync();
+            Console.SetOut(_stdout);
         }
 
         /// <summary>
@@ -193,6 +205,34 @@ namespace FusionClientApp.Tests
             if (properties != null) properties.PropertyChanged += onProperty;
             if (collection != null) collection.CollectionChanged += onCollection;
             check();
+            return done.Task.WaitAsync(Timeout);
+        }
+
+        /// <summary>
+        /// Completes once a label under the root shows the text.
+        /// </summary>
+        public static Task Shows(Element root, string text)
+        {
+            var labels = Descendants(root).OfType<Label>().ToList();
+            return Task.WhenAny(labels.Select(l => Until(l, () => labels.Any(x => x.Text == text)))).Unwrap();
+        }
+
+        /// <summary>
+        /// Completes at the first raise of the event after which the condition holds.
+        /// </summary>
+        public static Task Raised(Action<EventHandler> subscribe, Action<EventHandler> unsubscribe, Func<bool> condition = null)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EventHandler handler = null;
+            handler = (s, e) =>
+            {
+                if (condition == null || condition())
+                {
+                    unsubscribe(handler);
+                    done.TrySetResult(true);
+                }
+            };
+            subscribe(handler);
             return done.Task.WaitAsync(Timeout);
         }
 
