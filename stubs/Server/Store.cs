@@ -94,14 +94,14 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// Applies a delivery update to the event's delivery of the update's type.
+        /// Applies a delivery update to the event's delivery, of the event's own type.
         /// </summary>
         public void ApplyStatus(EventRecord record, EventView view)
         {
             var d = record.Event.Delivery;
             var status = (DeliveryStatus)view.DeliveryStatus;
             var now = DateTime.Now;
-            var type = view.Type ?? d.Type;
+            var type = d.Type;
             switch (status)
             {
                 case DeliveryStatus.Enroute:

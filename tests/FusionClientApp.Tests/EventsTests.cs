@@ -119,6 +119,7 @@ namespace FusionClientApp.Tests
             driver.Tap(contract, "cancel");
             await popped;
             Assert.Equal("Pending", driver.Store.FindEvent(1005).Event.Status);
+            await AppDriver.Until(page.ViewModel, () => page.ViewModel.IsDataLoaded);
 
             pushed = driver.Pushed();
             StatusButton(0).SendClicked();
