@@ -237,6 +237,56 @@ namespace FusionClientApp.Tests
         }
 
         /// <summary>
+        /// Taps one of today's events on the events page and waits for its details.
+        /// </summary>
+        public async Task<Views.DetailsPage> OpenEventAsync(int eventId)
+        {
+            var events = (Views.DeliveriesPage)Navigation.Navigation.NavigationStack[1];
+            var list = Find<ListView>(CarouselPage(events.FindByName<CarouselView>("CarouselEvents"), events.ViewModel.TodayItemView));
+            var pushed = Pushed();
+            list.SelectedItem = events.ViewModel.TodayItemView.TodayAndFutureItems.First(i => i.Id == eventId);
+            var page = (Views.DetailsPage)await pushed;
+            await Shows(page, Store.FindEvent(eventId).Event.Notes);
+            return page;
+        }
+
+        /// <summary>
+        /// Opens the locations page from the current page's menu and waits for its stops.
+        /// </summary>
+        public async Task<Views.LocationsPage> OpenLocationsAsync()
+        {
+            var pushed = Pushed();
+            Tap(CurrentPage, "...");
+            Tap(CurrentPage, "display mode");
+            var locations = (Views.LocationsPage)await pushed;
+            await Until(locations.ViewModel, () => locations.ViewModel.TodayAndFutureItemsList.Count == 2);
+            return locations;
+        }
+
+        /// <summary>
+        /// Taps the text and waits for the view it lays over the page's MainGrid.
+        /// </summary>
+        public async Task<T> OverlayAsync<T>(Page page, string text) where T : Element
+        {
+            var added = ChildAdded(page.FindByName<Grid>("MainGrid"));
+            Tap(page, text);
+            return (T)await added;
+        }
+
+        /// <summary>
+        /// Draws one stroke through the points on a signature page's pad.
+        /// </summary>
+        public static void Draw(Page signature, params Point[] points)
+        {
+            var pad = signature.FindByName<Grid>("SignaturePad");
+            var pan = pad.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
+            pan.SendPanStarted(pad, 1);
+            foreach (var point in points)
+                pan.SendPan(pad, point.X, point.Y, 1);
+            pan.SendPanCompleted(pad, 1);
+        }
+
+        /// <summary>
         /// Completes with the next child added to the grid.
         /// </summary>
         public static Task<Element> ChildAdded(Grid grid)

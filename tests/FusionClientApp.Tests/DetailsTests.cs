@@ -10,19 +10,13 @@ namespace FusionClientApp.Tests
     public class DetailsTests
     {
         /// <summary>
-        /// Signs in and taps one of today's events. App.DeliveryCache lasts the whole process, and
+        /// Signs in and opens one of today's events. App.DeliveryCache lasts the whole process, and
         /// each status sent changes the cached item, so tests that read the status use their own event.
         /// </summary>
-        static async Task<(AppDriver, DetailsPage)> OpenDetailsAsync(AppDriver driver = null, int eventId = 1002)
+        static async Task<(AppDriver, DetailsPage)> OpenDetailsAsync(int eventId = 1002)
         {
-            driver = driver ?? await AppDriver.SignedInAsync();
-            var events = (DeliveriesPage)driver.Navigation.RootPage.Navigation.NavigationStack[1];
-            var list = AppDriver.Find<ListView>(AppDriver.CarouselPage(events.FindByName<CarouselView>("CarouselEvents"), events.ViewModel.TodayItemView));
-            var pushed = driver.Pushed();
-            list.SelectedItem = events.ViewModel.TodayItemView.TodayAndFutureItems.First(i => i.Id == eventId);
-            var page = (DetailsPage)await pushed;
-            await AppDriver.Shows(page, driver.Store.FindEvent(eventId).Event.Notes);
-            return (driver, page);
+            var driver = await AppDriver.SignedInAsync();
+            return (driver, await driver.OpenEventAsync(eventId));
         }
 
         static Task StatusSent(DetailsPage page, AppDriver driver, System.Func<bool> condition = null)
@@ -33,7 +27,7 @@ namespace FusionClientApp.Tests
         [Fact]
         public async Task DetailsShowTheEventAndComeFromTheCacheTheSecondTime()
         {
-            var (driver, page) = await OpenDetailsAsync(eventId: 1004);
+            var (driver, page) = await OpenDetailsAsync(1004);
             await using var _ = driver;
 
             var texts = AppDriver.Descendants(page).OfType<Label>().Select(l => l.Text).ToList();
@@ -45,7 +39,7 @@ namespace FusionClientApp.Tests
             var popped = driver.Popped();
             driver.Tap(page, "cancel");
             await popped;
-            page = (await OpenDetailsAsync(driver, 1004)).Item2;
+            page = await driver.OpenEventAsync(1004);
             Assert.Contains("Chris Young", AppDriver.Descendants(page).OfType<Label>().Select(l => l.Text));
             Assert.DoesNotContain("Changed on the service", AppDriver.Descendants(page).OfType<Label>().Select(l => l.Text));
         }
@@ -86,12 +80,9 @@ namespace FusionClientApp.Tests
         {
             var (driver, page) = await OpenDetailsAsync();
             await using var _ = driver;
-            var grid = page.FindByName<Grid>("MainGrid");
             async Task EnterWeight(string text)
             {
-                var added = AppDriver.ChildAdded(grid);
-                driver.Tap(page, "enter weight");
-                var view = (DetailsWeightView)await added;
+                var view = await driver.OverlayAsync<DetailsWeightView>(page, "enter weight");
                 view.FindByName<Entry>("txtWeight").Text = text;
                 driver.Tap(view, "done");
             }
@@ -116,13 +107,7 @@ namespace FusionClientApp.Tests
         {
             var (driver, page) = await OpenDetailsAsync();
             await using var _ = driver;
-            var grid = page.FindByName<Grid>("MainGrid");
-            async Task<DetailsNoteView> OpenNote()
-            {
-                var added = AppDriver.ChildAdded(grid);
-                driver.Tap(page, "enter note");
-                return (DetailsNoteView)await added;
-            }
+            Task<DetailsNoteView> OpenNote() => driver.OverlayAsync<DetailsNoteView>(page, "enter note");
             var updates = driver.Store.FindEvent(1002).Updates;
 
             var sent = StatusSent(page, driver);
@@ -157,7 +142,7 @@ namespace FusionClientApp.Tests
         [Fact]
         public async Task StatusMovesForwardUntilCompleted()
         {
-            var (driver, page) = await OpenDetailsAsync(eventId: 1003);
+            var (driver, page) = await OpenDetailsAsync(1003);
             await using var _ = driver;
             var delivery = driver.Store.FindEvent(1003).Event.Delivery;
 

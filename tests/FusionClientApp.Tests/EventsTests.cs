@@ -62,11 +62,7 @@ namespace FusionClientApp.Tests
             driver.Tap(page, "customer");
             Assert.Equal("Acme Training Day", today.TodayAndFutureItems.First().LineOne);
 
-            var pushed = driver.Pushed();
-            driver.Tap(page, "...");
-            driver.Tap(page, "display mode");
-            var locations = (LocationsPage)await pushed;
-            await AppDriver.Until(locations.ViewModel, () => locations.ViewModel.TodayAndFutureItemsList.Count == 2);
+            var locations = await driver.OpenLocationsAsync();
             var stops = locations.ViewModel.TodayItemView.TodayAndFutureItems;
             driver.Tap(locations, "customer");
             Assert.Equal(new[] { "Acme Annex", "Acme Tower", "Acme Tower", "Riverside Park" }, stops.Select(i => i.LineOne));
@@ -161,18 +157,14 @@ namespace FusionClientApp.Tests
         public async Task LocationsPageGroupsStopsAndOpensAStop()
         {
             await using var driver = await AppDriver.SignedInAsync();
-            var pushed = driver.Pushed();
-            driver.Tap(driver.CurrentPage, "...");
-            driver.Tap(driver.CurrentPage, "display mode");
-            var locations = (LocationsPage)await pushed;
-            await AppDriver.Until(locations.ViewModel, () => locations.ViewModel.TodayAndFutureItemsList.Count == 2);
+            var locations = await driver.OpenLocationsAsync();
 
             var today = locations.ViewModel.TodayItemView.TodayAndFutureItems;
             Assert.Equal(new[] { "Acme Board Meeting", "Acme Board Meeting", "Acme Training Day" }, today.Select(i => i.LineTwo).Skip(1));
             Assert.StartsWith("Sam Carter - ", today[1].LineThree);
             Assert.Equal(new[] { "Acme Winter Gala", "Acme Sales Kickoff" }, locations.ViewModel.FutureItemView.TodayAndFutureItems.Select(i => i.LineTwo));
 
-            pushed = driver.Pushed();
+            var pushed = driver.Pushed();
             AppDriver.Find<ListView>(AppDriver.CarouselPage(locations.FindByName<CarouselView>("CarouselEvents"), locations.ViewModel.TodayItemView)).SelectedItem = today[1];
             var stop = (LocationDetailPage)await pushed;
             await AppDriver.Until(stop.ViewModel, () => stop.ViewModel.Item != null);

@@ -18,13 +18,8 @@ namespace FusionClientApp.Tests
         static async Task<(AppDriver, ItemsPage)> OpenItemsAsync()
         {
             var driver = await AppDriver.SignedInAsync();
-            var events = (DeliveriesPage)driver.CurrentPage;
+            var details = await driver.OpenEventAsync(1002);
             var pushed = driver.Pushed();
-            AppDriver.Find<ListView>(AppDriver.CarouselPage(events.FindByName<CarouselView>("CarouselEvents"), events.ViewModel.TodayItemView)).SelectedItem =
-                events.ViewModel.TodayItemView.TodayAndFutureItems.First(i => i.Id == 1002);
-            var details = (DetailsPage)await pushed;
-            await AppDriver.Shows(details, "Use the service lift");
-            pushed = driver.Pushed();
             driver.Tap(details, "list");
             var items = (ItemsPage)await pushed;
             await AppDriver.Until(items.ViewModel.Items, () => items.ViewModel.Items.Count == 3);
@@ -101,19 +96,13 @@ namespace FusionClientApp.Tests
             driver.Tap(signature, "save");
             Assert.Equal("Delivery App: Please sign and enter the signer's name.", await alert);
 
-            var pad = signature.FindByName<Grid>("SignaturePad");
-            var pan = pad.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
-            pan.SendPanStarted(pad, 1);
-            pan.SendPan(pad, 4, 8, 1);
-            pan.SendPanCompleted(pad, 1);
+            AppDriver.Draw(signature, new Point(4, 8));
             alert = AppDriver.Alert();
             driver.Tap(signature, "save");
             Assert.Equal("Delivery App: Please sign and enter the signer's name.", await alert);
             Assert.DoesNotContain(driver.Store.StoredFiles, f => f.StoredFileType == StoredFileType.Signature);
 
-            var added = AppDriver.ChildAdded(signature.FindByName<Grid>("MainGrid"));
-            driver.Tap(signature, "signer");
-            var signer = (SignatureSignerView)await added;
+            var signer = await driver.OverlayAsync<SignatureSignerView>(signature, "signer");
             signer.FindByName<Entry>("txtSignerName").Text = "Pat Lee";
             driver.Tap(signer, "Accept");
             alert = AppDriver.Alert();

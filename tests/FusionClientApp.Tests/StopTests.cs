@@ -16,13 +16,9 @@ namespace FusionClientApp.Tests
         static async Task<(AppDriver, LocationDetailPage)> OpenStopAsync()
         {
             var driver = await AppDriver.SignedInAsync();
-            var pushed = driver.Pushed();
-            driver.Tap(driver.CurrentPage, "...");
-            driver.Tap(driver.CurrentPage, "display mode");
-            var locations = (LocationsPage)await pushed;
-            await AppDriver.Until(locations.ViewModel, () => locations.ViewModel.TodayAndFutureItemsList.Count == 2);
+            var locations = await driver.OpenLocationsAsync();
             var today = locations.ViewModel.TodayItemView;
-            pushed = driver.Pushed();
+            var pushed = driver.Pushed();
             AppDriver.Find<ListView>(AppDriver.CarouselPage(locations.FindByName<CarouselView>("CarouselEvents"), today)).SelectedItem =
                 today.TodayAndFutureItems.First(i => i.LineOne == "Acme Tower");
             var stop = (LocationDetailPage)await pushed;
@@ -48,15 +44,8 @@ namespace FusionClientApp.Tests
             var signature = (SignaturePage)await pushed;
             Assert.Equal(new[] { 1002, 1003 }, App.SelectedDeliveries.Select(d => d.EventId));
 
-            var pad = signature.FindByName<Grid>("SignaturePad");
-            var pan = pad.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
-            pan.SendPanStarted(pad, 1);
-            pan.SendPan(pad, 10, 5, 1);
-            pan.SendPan(pad, 30, 12.5, 1);
-            pan.SendPanCompleted(pad, 1);
-            var added = AppDriver.ChildAdded(signature.FindByName<Grid>("MainGrid"));
-            driver.Tap(signature, "signer");
-            var signer = (SignatureSignerView)await added;
+            AppDriver.Draw(signature, new Point(10, 5), new Point(30, 12.5));
+            var signer = await driver.OverlayAsync<SignatureSignerView>(signature, "signer");
             signer.FindByName<Entry>("txtSignerName").Text = "Morgan Diaz";
             driver.Tap(signer, "Accept");
 
@@ -92,20 +81,14 @@ namespace FusionClientApp.Tests
         {
             var (driver, stop) = await OpenStopAsync();
             await using var _ = driver;
-            var grid = stop.FindByName<Grid>("MainGrid");
-
             var sent = StatusSent(stop);
-            var added = AppDriver.ChildAdded(grid);
-            driver.Tap(stop, "enter weight");
-            var weight = (DetailsWeightView)await added;
+            var weight = await driver.OverlayAsync<DetailsWeightView>(stop, "enter weight");
             weight.FindByName<Entry>("txtWeight").Text = "12.3";
             driver.Tap(weight, "done");
             await sent;
 
             sent = StatusSent(stop);
-            added = AppDriver.ChildAdded(grid);
-            driver.Tap(stop, "enter note");
-            var note = (DetailsNoteView)await added;
+            var note = await driver.OverlayAsync<DetailsNoteView>(stop, "enter note");
             note.FindByName<Editor>("txtNote").Text = "Signed by reception";
             driver.Tap(note, "Accept");
             await sent;
