@@ -45,7 +45,7 @@ namespace FusionClientApp.Tests
         }
 
         [Fact]
-        public async Task CallOpensTheNumberAndDialsIt()
+        public async Task CallDialsTheContactAndMapOpensTheAddress()
         {
             var (driver, page) = await OpenDetailsAsync();
             await using var _ = driver;
@@ -62,15 +62,12 @@ namespace FusionClientApp.Tests
             driver.Tap(call, "call");
             Assert.Contains("Phone: calling +1 555 123 4567 (Morgan Diaz)", driver.Output);
 
+            var popped = driver.Popped();
+            driver.Tap(call, "cancel");
+            await popped;
             page.ViewModel.CallCustomer();
             Assert.Contains("Phone: calling (555) 123-4567 (Morgan Diaz)", driver.Output);
-        }
 
-        [Fact]
-        public async Task MapOpensTheAddress()
-        {
-            var (driver, page) = await OpenDetailsAsync();
-            await using var _ = driver;
             driver.Tap(page, "map");
             Assert.Contains("Maps: Acme Tower, 100 Main Street, Springfield, IL 62704, USA", driver.Output);
         }
