@@ -164,6 +164,13 @@ namespace FusionClientApp.Tests
             Assert.StartsWith("Sam Carter - ", today[1].LineThree);
             Assert.Equal(new[] { "Acme Winter Gala", "Acme Sales Kickoff" }, locations.ViewModel.FutureItemView.TodayAndFutureItems.Select(i => i.LineTwo));
 
+            var box = AppDriver.Find<Entry>(AppDriver.CarouselPage(locations.FindByName<CarouselView>("CarouselEvents"), locations.ViewModel.TodayItemView));
+            driver.Tap(locations, "search");
+            box.Text = "acme a";
+            Assert.Equal(new[] { "Acme Annex" }, today.Select(i => i.LineOne));
+            driver.Tap(locations, "search");
+            Assert.Equal(4, today.Count);
+
             var pushed = driver.Pushed();
             AppDriver.Find<ListView>(AppDriver.CarouselPage(locations.FindByName<CarouselView>("CarouselEvents"), locations.ViewModel.TodayItemView)).SelectedItem = today[1];
             var stop = (LocationDetailPage)await pushed;

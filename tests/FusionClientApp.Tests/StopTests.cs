@@ -73,7 +73,8 @@ namespace FusionClientApp.Tests
             var call = await pushed;
             Assert.Equal("(555) 123-4567", call.FindByName<Entry>("txtEditCall").Text);
             driver.Tap(call, "call");
-            Assert.Contains("Phone: calling (555) 123-4567 (Morgan Diaz)", driver.Output);
+            stop.ViewModel.CallCustomer();
+            Assert.Equal(2, driver.Output.Split("Phone: calling (555) 123-4567 (Morgan Diaz)").Length - 1);
         }
 
         [Fact]
