@@ -23,14 +23,9 @@ namespace StandInServer
         public int ItemPk { get; set; }
     }
 
-    public class StoredFile
+    public class StoredFile : StoredFileView
     {
         public int Id { get; set; }
-        public int EventId { get; set; }
-        public int StaffId { get; set; }
-        public string Filename { get; set; }
-        public StoredFileType StoredFileType { get; set; }
-        public string Data { get; set; }
     }
 
     /// <summary>
