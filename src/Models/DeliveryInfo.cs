@@ -40,7 +40,7 @@ namespace FusionClientApp.Models
             }
             catch (Exception ex)
             {
-                var exception = ex.InnerException as WebException;
+                var exception = ex as WebException ?? ex.InnerException as WebException;
                 if (exception != null)
                 {
                     DeliveryInfo.ErrorMsg = string.Format("Response Exception raised. Message:{0}", exception.Message);

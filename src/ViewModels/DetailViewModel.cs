@@ -174,9 +174,9 @@ namespace FusionClientApp.ViewModels
                 // is used when there is one.
                 var wex = ex.InnerException as WebException;
                 if (wex != null)
-                    ErrorMsg = "Response Exception raised! Message:{0}" + wex.Message;
+                    ErrorMsg = string.Format("Response Exception raised! Message:{0}", wex.Message);
                 else
-                    ErrorMsg = "Response Exception raised! Message:{0}" + ex.Message;
+                    ErrorMsg = string.Format("Response Exception raised! Message:{0}", ex.Message);
             }
             finally
             {
@@ -258,40 +258,54 @@ namespace FusionClientApp.ViewModels
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Headers["Authorization"] = App.AuthorizationHeader;
                 // The body is written and the response read in callbacks. These run after this
-                // method's try/finally has already completed.
+                // method's try/finally has already completed, so each catches its own failures.
                 httpWebRequest.BeginGetRequestStream(delegate (IAsyncResult asynchronousResult)
                 {
-                    HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-                    var postStream = request.EndGetRequestStream(asynchronousResult);
-                    var byteArray = Encoding.UTF8.GetBytes(json);
-                    postStream.Write(byteArray, 0, byteArray.Length);
-                    postStream.Dispose();
-
-                    request.BeginGetResponse(new AsyncCallback(delegate (IAsyncResult asyncResult)
+                    try
                     {
-                        HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
-                        if (response != null)
-                        {
-                            Stream streamResponse = response.GetResponseStream();
-                            StreamReader streamReader = new StreamReader(streamResponse);
-                            var jsonResponse = streamReader.ReadToEnd();
-                            // A blank body counts as failure. Item.Status keeps its old value and
-                            // only ErrorMsg is set.
-                            if (jsonResponse != null && !string.IsNullOrWhiteSpace(jsonResponse))
-                            {
-                                this.Item.Status = status;
-                                OnDeliveryStatusChanged();
-                            }
-                            else
-                            {
-                                ErrorMsg = "Problem updating event status: ";
-                            }
+                        HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
+                        var postStream = request.EndGetRequestStream(asynchronousResult);
+                        var byteArray = Encoding.UTF8.GetBytes(json);
+                        postStream.Write(byteArray, 0, byteArray.Length);
+                        postStream.Dispose();
 
-                            streamResponse.Dispose();
-                            streamReader.Dispose();
-                            response.Dispose();
-                        }
-                    }), request);
+                        request.BeginGetResponse(new AsyncCallback(delegate (IAsyncResult asyncResult)
+                        {
+                            try
+                            {
+                                HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
+                                if (response != null)
+                                {
+                                    Stream streamResponse = response.GetResponseStream();
+                                    StreamReader streamReader = new StreamReader(streamResponse);
+                                    var jsonResponse = streamReader.ReadToEnd();
+                                    // A blank body counts as failure. Item.Status keeps its old value and
+                                    // only ErrorMsg is set.
+                                    if (jsonResponse != null && !string.IsNullOrWhiteSpace(jsonResponse))
+                                    {
+                                        this.Item.Status = status;
+                                        OnDeliveryStatusChanged();
+                                    }
+                                    else
+                                    {
+                                        ErrorMsg = "Problem updating event status: ";
+                                    }
+
+                                    streamResponse.Dispose();
+                                    streamReader.Dispose();
+                                    response.Dispose();
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorMsg = "Problem updating event status: " + ex.Message;
+                            }
+                        }), request);
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorMsg = "Problem updating event status: " + ex.Message;
+                    }
                 }, httpWebRequest);
             }
             catch (UnauthorizedAccessException)

@@ -104,10 +104,9 @@ namespace FusionClientApp.ViewModels
             {
                 if (IsDataLoaded) return;
 
-                // A delivery without RoomPk, Customer or DriverName throws here during
-                // enumeration.
+                // A delivery without RoomPk, Customer or DriverName matches no stop.
                 var delDatas = App.TodaysDeliveries
-                    .Where(d => d.RoomPk.Value.Equals(roomPk) && d.Customer.Equals(customer) && d.DriverName.Equals(driver) && d.OnSite == onSite);
+                    .Where(d => d.RoomPk == roomPk && d.Customer == customer && d.DriverName == driver && d.OnSite == onSite);
                 Items.Clear();
                 foreach (var data in delDatas)
                 {
@@ -197,9 +196,9 @@ namespace FusionClientApp.ViewModels
             {
                 var wex = ex.InnerException as WebException;
                 if (wex != null)
-                    ErrorMsg = "Response Exception raised! Message:{0}" + wex.Message;
+                    ErrorMsg = string.Format("Response Exception raised! Message:{0}", wex.Message);
                 else
-                    ErrorMsg = "Response Exception raised! Message:{0}" + ex.Message;
+                    ErrorMsg = string.Format("Response Exception raised! Message:{0}", ex.Message);
             }
             finally
             {
@@ -286,42 +285,56 @@ namespace FusionClientApp.ViewModels
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Headers["Authorization"] = App.AuthorizationHeader;
                 // The body is written and the response read in callbacks. These run after this
-                // method's try/finally has already completed.
+                // method's try/finally has already completed, so each catches its own failures.
                 httpWebRequest.BeginGetRequestStream(delegate (IAsyncResult asynchronousResult)
                 {
-                    HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-                    var postStream = request.EndGetRequestStream(asynchronousResult);
-                    var byteArray = Encoding.UTF8.GetBytes(json);
-                    postStream.Write(byteArray, 0, byteArray.Length);
-                    postStream.Dispose();
-
-                    request.BeginGetResponse(new AsyncCallback(delegate (IAsyncResult asyncResult)
+                    try
                     {
-                        HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
-                        if (response != null)
+                        HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
+                        var postStream = request.EndGetRequestStream(asynchronousResult);
+                        var byteArray = Encoding.UTF8.GetBytes(json);
+                        postStream.Write(byteArray, 0, byteArray.Length);
+                        postStream.Dispose();
+
+                        request.BeginGetResponse(new AsyncCallback(delegate (IAsyncResult asyncResult)
                         {
-                            Stream streamResponse = response.GetResponseStream();
-                            StreamReader streamReader = new StreamReader(streamResponse);
-                            var jsonResponse = streamReader.ReadToEnd();
-                            // A blank body counts as failure and only ErrorMsg is set.
-                            if (jsonResponse != null && !string.IsNullOrWhiteSpace(jsonResponse))
+                            try
                             {
-                                // Only Item's status changes locally. The other entries in Items
-                                // keep their previous Status.
-                                this.Item.Status = status;
-                                OnDeliveryStatusChanged();
-                            }
-                            else
-                            {
-                                ErrorMsg = "Problem updating event status: ";
-                            }
+                                HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
+                                if (response != null)
+                                {
+                                    Stream streamResponse = response.GetResponseStream();
+                                    StreamReader streamReader = new StreamReader(streamResponse);
+                                    var jsonResponse = streamReader.ReadToEnd();
+                                    // A blank body counts as failure and only ErrorMsg is set.
+                                    if (jsonResponse != null && !string.IsNullOrWhiteSpace(jsonResponse))
+                                    {
+                                        // Only Item's status changes locally. The other entries in Items
+                                        // keep their previous Status.
+                                        this.Item.Status = status;
+                                        OnDeliveryStatusChanged();
+                                    }
+                                    else
+                                    {
+                                        ErrorMsg = "Problem updating event status: ";
+                                    }
 
 
-                            streamResponse.Dispose();
-                            streamReader.Dispose();
-                            response.Dispose();
-                        }
-                    }), request);
+                                    streamResponse.Dispose();
+                                    streamReader.Dispose();
+                                    response.Dispose();
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorMsg = "Problem updating event status: " + ex.Message;
+                            }
+                        }), request);
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorMsg = "Problem updating event status: " + ex.Message;
+                    }
                 }, httpWebRequest);
             }
             catch (UnauthorizedAccessException)

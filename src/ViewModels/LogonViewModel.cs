@@ -198,15 +198,10 @@ namespace FusionClientApp.ViewModels
                                 Name = customer.cus_name,
                                 StaffId = customer.cusid
                             };
-                            if (!String.IsNullOrEmpty(customer.cus_pwd) && this.Password == customer.cus_pwd)
-                            {
-                                this.MessageText = String.Empty;
-                                this.Password = String.Empty;
-                            }
-                            else
-                            {
-                                this.MessageText = "Unable to login: Please check the Password";
-                            }
+                            // The password was checked by the verification service, which issued
+                            // the token this request carries.
+                            this.MessageText = String.Empty;
+                            this.Password = String.Empty;
                         }
                     }
                     else
@@ -274,9 +269,6 @@ namespace FusionClientApp.ViewModels
                             App.AuthorizationHeader = result;
 
                             await this.CustomerDetails();
-
-                            this.MessageText = String.Empty;
-                            this.Password = String.Empty;
                         }
                     }
                     else

@@ -56,8 +56,9 @@ namespace FusionClientApp.Views
 			try
 			{
 				this.ViewModel.LoadData();
-				// Subscribing on every appearance is paired with no unsubscribe here, so the
-				// handler may be registered more than once when the page reappears.
+				// The earlier appearance's subscription is dropped first, so the handler is
+				// registered once however often the page reappears.
+				MessagingCenter.Unsubscribe<DeliveriesModel>(this, "SetCarouselItemsPosition");
 				MessagingCenter.Subscribe<DeliveriesModel>(this, "SetCarouselItemsPosition", this.SetCarouselItemsPosition);
 			}
 			catch (Exception ex)

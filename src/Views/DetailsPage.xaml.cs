@@ -288,6 +288,8 @@ namespace FusionClientApp.Views
                 byte[] bytes = new byte[stream.Length];
                 stream.Seek(0, SeekOrigin.Begin);
                 stream.Read(bytes, 0, Convert.ToInt32(stream.Length));
+                stream.Dispose();
+                file.Dispose();
                 StoredFileView storedFile = new StoredFileView();
                 storedFile.EventId = App.CurrentEventId;
                 storedFile.StaffId = App.CurrentUser.StaffId;
@@ -320,16 +322,25 @@ namespace FusionClientApp.Views
                 httpWebRequest.Headers["Authorization"] = App.AuthorizationHeader;
                 // The portable profile only offers the Begin/End asynchronous pattern for
                 // HttpWebRequest.
+                // The callback runs after this method has returned, so it catches its own
+                // failures.
                 httpWebRequest.BeginGetRequestStream(new AsyncCallback((asynchronousResult) =>
                 {
-                    HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-                    Stream _body = (Stream)request.EndGetRequestStream(asynchronousResult);
-                    byte[] data = System.Text.Encoding.UTF8.GetBytes(json);
-                    _body.Write(data, 0, data.Length);
-                    // The body stream must be closed before asking for the response, so the
-                    // request is complete.
-                    _body.Dispose();
-                    httpWebRequest.BeginGetResponse(new AsyncCallback(GetResponseCallback), request);
+                    try
+                    {
+                        HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
+                        Stream _body = (Stream)request.EndGetRequestStream(asynchronousResult);
+                        byte[] data = System.Text.Encoding.UTF8.GetBytes(json);
+                        _body.Write(data, 0, data.Length);
+                        // The body stream must be closed before asking for the response, so the
+                        // request is complete.
+                        _body.Dispose();
+                        httpWebRequest.BeginGetResponse(new AsyncCallback(GetResponseCallback), request);
+                    }
+                    catch (Exception ex)
+                    {
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", "Problem sending photograph: " + ex.Message, "Cancel"));
+                    }
                 }), httpWebRequest);
             }
             catch (WebException wex)

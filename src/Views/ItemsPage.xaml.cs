@@ -127,11 +127,11 @@ namespace FusionClientApp.Views
                 var exception = ex.InnerException as WebException;
                 if (exception != null)
                 {
-                    DisplayAlert("Error", "Response Exception raised! Message:{0}" + exception.Message, "Cancel");
+                    DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", exception.Message), "Cancel");
                 }
                 else
                 {
-                    DisplayAlert("Error", "Response Exception raised! Message:{0}" + ex.Message, "Cancel");
+                    DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", ex.Message), "Cancel");
                 }                
             }
 			finally{
@@ -168,11 +168,11 @@ namespace FusionClientApp.Views
 				var exception = ex.InnerException as WebException;
 				if (exception != null)
 				{
-					DisplayAlert("Error", "Response Exception raised! Message:{0}" + exception.Message, "Cancel");
+					DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", exception.Message), "Cancel");
 				}
 				else
 				{
-					DisplayAlert("Error", "Response Exception raised! Message:{0}" + ex.Message, "Cancel");
+					DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", ex.Message), "Cancel");
 				}
 			}
 
@@ -183,7 +183,7 @@ namespace FusionClientApp.Views
             return equipmentModel;
 		}
 
-        private async Task GetOrderItemImage(int ItemPk, int? photoFK)
+        private async Task GetOrderItemImage(int ItemPk, string ItemName, int? photoFK)
         {
             try
             {
@@ -196,15 +196,24 @@ namespace FusionClientApp.Views
                 // later from GetResponseCallback.
                 request.BeginGetRequestStream(asynchronousResult =>
                 {
-                    var httpWebRequest = request;
+                    try
+                    {
+                        var httpWebRequest = request;
 
-                    // The POST carries an empty body, so zero bytes are written.
-                    var postData = "";                
-                    var postBytes = Encoding.UTF8.GetBytes(postData);
-                    var stream = request.EndGetRequestStream(asynchronousResult);
-                    stream.Write(postBytes, 0, postData.Length);
-                    stream.Dispose();
-                    request.BeginGetResponse(GetResponseCallback, httpWebRequest);
+                        // The POST carries an empty body, so zero bytes are written.
+                        var postData = "";                
+                        var postBytes = Encoding.UTF8.GetBytes(postData);
+                        var stream = request.EndGetRequestStream(asynchronousResult);
+                        stream.Write(postBytes, 0, postData.Length);
+                        stream.Dispose();
+                        // The item travels with the request, so a later tap on another item
+                        // cannot change where this photo is saved or whose name it shows.
+                        request.BeginGetResponse(result => GetResponseCallback(result, ItemPk, ItemName), httpWebRequest);
+                    }
+                    catch (Exception ex)
+                    {
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", ex.Message), "Cancel"));
+                    }
                 }, request);
             }
             catch (Exception ex)
@@ -212,11 +221,11 @@ namespace FusionClientApp.Views
                 var exception = ex.InnerException as WebException;
                 if (exception != null)
                 {
-                    DisplayAlert("Error", "Response Exception raised! Message:{0}" + exception.Message, "Cancel");
+                    DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", exception.Message), "Cancel");
                 }
                 else
                 {
-                    DisplayAlert("Error", "Response Exception raised! Message:{0}" + ex.Message, "Cancel");
+                    DisplayAlert("Error", string.Format("Response Exception raised! Message:{0}", ex.Message), "Cancel");
                 }
             }
             finally
@@ -229,7 +238,7 @@ namespace FusionClientApp.Views
         /// Runs on a background thread as the BeginGetResponse callback, and nothing awaits it, so
         /// every failure must be caught here and reported through the main thread.
         /// </summary>
-        private async void GetResponseCallback(IAsyncResult asynchronousResult)
+        private async void GetResponseCallback(IAsyncResult asynchronousResult, int itemPk, string itemName)
         {
             try
             {
@@ -250,13 +259,13 @@ namespace FusionClientApp.Views
                         }
                         // The file is saved under the item pk as text, the same key GetImagePath
                         // looks up, so a later tap on that item skips both requests.
-                        ImagePath = DependencyService.Get<IDependencyMethods>().SaveImage(SelectedItemPk.ToString(), ms);
+                        var imagePath = DependencyService.Get<IDependencyMethods>().SaveImage(itemPk.ToString(), ms);
                         // Grid changes must run on the UI thread, not on this callback's thread.
                         Device.BeginInvokeOnMainThread(() =>
                         {
                                 ms.Position = 0;
 
-                            ItemImageView media = new ItemImageView(ImagePath, SelectedItemName);
+                            ItemImageView media = new ItemImageView(imagePath, itemName);
                             // Each tap adds a new view at row 0, column 0, spanning 3 columns and
                             // 5 rows, so it lies over the page content.
                             MainGrid.Children.Add(media, 0, 0);
@@ -340,7 +349,7 @@ namespace FusionClientApp.Views
                                 // so nothing is shown.
                                 if (equipmentModel.PhotoFk != null && equipmentModel.PhotoFk > 0)
                                 {
-                                    await GetOrderItemImage(SelectedItemPk, equipmentModel.PhotoFk);
+                                    await GetOrderItemImage(item.ItemPk, item.Description, equipmentModel.PhotoFk);
                                 }
 							}
 						}
@@ -413,7 +422,7 @@ namespace FusionClientApp.Views
                                 {
                                     if (equipmentModel.PhotoFk != null && equipmentModel.PhotoFk > 0)
                                     {
-                                        await GetOrderItemImage(SelectedItemPk, equipmentModel.PhotoFk);
+                                        await GetOrderItemImage(item.ItemPk, item.Description, equipmentModel.PhotoFk);
                                     }
                                 }
                             }

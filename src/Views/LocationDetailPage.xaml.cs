@@ -298,6 +298,8 @@ namespace FusionClientApp.Views
                 var bytes = new Byte[(int)stream.Length];
                 stream.Seek(0, SeekOrigin.Begin);
                 stream.Read(bytes, 0, (int)stream.Length);
+                stream.Dispose();
+                file.Dispose();
 
                 string data = Convert.ToBase64String(bytes);
                 var sfv = new StoredFileView
@@ -322,7 +324,7 @@ namespace FusionClientApp.Views
 
         /// <summary>
         /// These handlers cover only building the request. The stream callback runs later, after
-        /// this method has returned.
+        /// this method has returned, and catches its own failures.
         /// </summary>
         public void SendPhoto(LocationStoredFileView view)
         {
@@ -340,20 +342,30 @@ namespace FusionClientApp.Views
                 // The request is passed as state, so the callback gets it back as AsyncState.
                 request.BeginGetRequestStream(asynchronousResult =>
                 {
-                    //End the stream request operation
-                    HttpWebRequest postRequest = (HttpWebRequest)asynchronousResult.AsyncState;
-                    Stream postStream = request.EndGetRequestStream(asynchronousResult);
+                    try
+                    {
+                        //End the stream request operation
+                        HttpWebRequest postRequest = (HttpWebRequest)asynchronousResult.AsyncState;
+                        Stream postStream = request.EndGetRequestStream(asynchronousResult);
 
-                    //Create the post data
-                    byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(json);
+                        //Create the post data
+                        byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(json);
 
-                    //Add post data to request
-                    postStream.Write(byteArray, 0, byteArray.Length);
-                    // The body has to be written and the stream closed before the response is
-                    // requested.
-                    postStream.Dispose();
+                        //Add post data to request
+                        postStream.Write(byteArray, 0, byteArray.Length);
+                        // The body has to be written and the stream closed before the response is
+                        // requested.
+                        postStream.Dispose();
 
-                    request.BeginGetResponse(new AsyncCallback(GetResponseCallback), postRequest);
+                        request.BeginGetResponse(new AsyncCallback(GetResponseCallback), postRequest);
+                    }
+                    catch (Exception ex)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            DisplayAlert("Error", "Problem sending photograph: " + ex.Message, "Cancel");
+                        });
+                    }
                 }, request);
             }
             catch (WebException wex)

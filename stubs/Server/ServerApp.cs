@@ -48,7 +48,12 @@ namespace StandInServer
                 lock (store)
                 {
                     var customer = store.Customers.FirstOrDefault(c => string.Equals(c.e_mail, email, StringComparison.OrdinalIgnoreCase));
-                    return customer == null ? Results.NotFound() : Results.Json(customer);
+                    if (customer == null)
+                        return Results.NotFound();
+                    // The password stays here: only the verification service checks it.
+                    var body = System.Text.Json.JsonSerializer.SerializeToNode(customer).AsObject();
+                    body.Remove("cus_pwd");
+                    return Results.Json(body);
                 }
             });
 

@@ -209,6 +209,21 @@ namespace FusionClientApp.Tests
         }
 
         /// <summary>
+        /// Completes once the condition holds, checked every few milliseconds, for state that
+        /// raises no event when it changes.
+        /// </summary>
+        public static async Task Eventually(Func<bool> condition)
+        {
+            var until = DateTime.Now + Timeout;
+            while (!condition())
+            {
+                if (DateTime.Now > until)
+                    throw new TimeoutException();
+                await Task.Delay(10);
+            }
+        }
+
+        /// <summary>
         /// Completes once a label under the root shows the text.
         /// </summary>
         public static Task Shows(Element root, string text)

@@ -97,6 +97,12 @@ namespace FusionClientApp.Tests
             Assert.All(updates, u => Assert.Equal(DeliveryStatus.UpdateWeight, u.Status));
             Assert.Equal(40.7128m, updates[0].Latitude);
             Assert.Equal(101, updates[0].StaffId);
+
+            driver.Store.Tokens.Clear();
+            await EnterWeight("30");
+            await AppDriver.Eventually(() => !string.IsNullOrEmpty(page.ViewModel.ErrorMsg));
+            Assert.Equal("Problem updating event status: The remote server returned an error: (401) Unauthorized.", page.ViewModel.ErrorMsg);
+            Assert.Equal(2, updates.Count);
         }
 
         [Fact]

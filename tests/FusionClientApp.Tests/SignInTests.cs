@@ -65,6 +65,22 @@ namespace FusionClientApp.Tests
         }
 
         [Fact]
+        public async Task SignInSaysWhenTheCustomerCannotBeLoaded()
+        {
+            await using var driver = await AppDriver.StartAsync();
+            new AppSettings { WebServiceUrl = driver.ServerUrl + "/missing/" };
+            var logon = (Logon)driver.CurrentPage;
+            AppDriver.Find<Entry>(logon, e => e.Placeholder == "e-mail").Text = "orders@acme.example";
+            AppDriver.Find<Entry>(logon, e => e.Placeholder == "password").Text = "acme-pass";
+
+            driver.Tap(logon, "logon");
+            await AppDriver.Until(logon.ViewModel, () => logon.ViewModel.LogonButtonIsEnabled);
+
+            Assert.Equal("Unable to login: NotFound", logon.ViewModel.MessageText);
+            Assert.Same(logon, driver.CurrentPage);
+        }
+
+        [Fact]
         public async Task StaffSignInSetsTheUserOrSaysUnauthorized()
         {
             await using var driver = await AppDriver.StartAsync();

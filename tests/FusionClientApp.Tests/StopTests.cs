@@ -13,9 +13,10 @@ namespace FusionClientApp.Tests
         /// <summary>
         /// Signs in, opens the locations page and taps today's stop of events 1002 and 1003.
         /// </summary>
-        static async Task<(AppDriver, LocationDetailPage)> OpenStopAsync()
+        static async Task<(AppDriver, LocationDetailPage)> OpenStopAsync(System.Action<StandInServer.Store> change = null)
         {
             var driver = await AppDriver.SignedInAsync();
+            change?.Invoke(driver.Store);
             var locations = await driver.OpenLocationsAsync();
             var today = locations.ViewModel.TodayItemView;
             var pushed = driver.Pushed();
@@ -34,7 +35,7 @@ namespace FusionClientApp.Tests
         [Fact]
         public async Task StopListsItsDeliveriesAndIsSignedForAsOne()
         {
-            var (driver, stop) = await OpenStopAsync();
+            var (driver, stop) = await OpenStopAsync(store => store.FindEvent(1004).Event.Delivery.RoomPk = null);
             await using var _ = driver;
             var rows = AppDriver.Rows(AppDriver.Find<ListView>(stop)).Select(r => string.Join("|", AppDriver.Descendants(r).OfType<Label>().Select(l => l.Text)));
             Assert.Equal(new[] { "Acme Board Meeting|E|Sam Carter|Scheduled", "Acme Board Meeting|F|Sam Carter|Scheduled" }, rows);
@@ -101,6 +102,13 @@ namespace FusionClientApp.Tests
                 Assert.Equal(13m, updates[0].Weight);
                 Assert.Equal("Signed by reception", updates[1].Note);
             }
+
+            driver.Store.Tokens.Clear();
+            note = await driver.OverlayAsync<DetailsNoteView>(stop, "enter note");
+            note.FindByName<Editor>("txtNote").Text = "Second note";
+            driver.Tap(note, "Accept");
+            await AppDriver.Eventually(() => !string.IsNullOrEmpty(stop.ViewModel.ErrorMsg));
+            Assert.Equal("Problem updating event status: The remote server returned an error: (401) Unauthorized.", stop.ViewModel.ErrorMsg);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace Plugin.Media.Abstractions
         public int CompressionQuality { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         private readonly byte[] _bytes;
 
@@ -62,6 +62,11 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return new MemoryStream(_bytes);
+        }
+
+        // The photo is held in memory: there is no file handle to release.
+        public void Dispose()
+        {
         }
     }
 }
