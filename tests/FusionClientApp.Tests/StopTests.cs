@@ -23,7 +23,9 @@ namespace FusionClientApp.Tests
             AppDriver.Find<ListView>(AppDriver.CarouselPage(locations.FindByName<CarouselView>("CarouselEvents"), today)).SelectedItem =
                 today.TodayAndFutureItems.First(i => i.LineOne == "Acme Tower");
             var stop = (LocationDetailPage)await pushed;
-            await AppDriver.Until(stop.ViewModel, () => stop.ViewModel.Item != null);
+            // The page binds its view model only after the deliveries have loaded.
+            var list = AppDriver.Find<ListView>(stop);
+            await AppDriver.Until(list, () => list.ItemsSource != null);
             return (driver, stop);
         }
 
