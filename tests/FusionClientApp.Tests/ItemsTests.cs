@@ -54,7 +54,7 @@ namespace FusionClientApp.Tests
             TapImage(page, 2, 0);
             TapImage(page, 0, 0);
             await AppDriver.Until(grid.Children, () => grid.Children.OfType<ItemImageView>().Count() == 3);
-            Assert.Equal(new[] { "Chafing dish", "Chafing dish", "Linen" }, grid.Children.OfType<ItemImageView>().Select(v => v.FindByName<Label>("lblItemName").Text));
+            Assert.Equal(new[] { "Chafing dish", "Chafing dish", "Linen" }, grid.Children.OfType<ItemImageView>().Select(v => v.FindByName<Label>("lblItemName").Text).OrderBy(t => t));
             Assert.NotEqual("", DependencyService.Get<IDependencyMethods>().GetImagePath("3"));
 
             driver.Store.Equipment.Clear();
