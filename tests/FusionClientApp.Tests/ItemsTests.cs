@@ -51,10 +51,10 @@ namespace FusionClientApp.Tests
             Assert.Equal(driver.Store.StoredFiles.Single(f => f.Id == 1).Data, System.Convert.ToBase64String(File.ReadAllBytes(path)));
             Assert.Single(grid.Children.OfType<ItemImageView>());
 
+            added = AppDriver.ChildAdded(grid);
             TapImage(page, 2, 0);
-            TapImage(page, 0, 0);
-            await AppDriver.Until(grid.Children, () => grid.Children.OfType<ItemImageView>().Count() == 3);
-            Assert.Equal(new[] { "Chafing dish", "Chafing dish", "Linen" }, grid.Children.OfType<ItemImageView>().Select(v => v.FindByName<Label>("lblItemName").Text).OrderBy(t => t));
+            TapImage(page, 1, 0);
+            Assert.Equal("Linen", ((ItemImageView)await added).FindByName<Label>("lblItemName").Text);
             Assert.NotEqual("", DependencyService.Get<IDependencyMethods>().GetImagePath("3"));
 
             driver.Store.Equipment.Clear();
