@@ -162,7 +162,7 @@ namespace FusionClientApp.ViewModels
         }
         #endregion
 
-        #region Implement IPropertyChanged
+        #region Implement INotifyPropertyChanged
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// Callers pass property names as literal strings. Renaming a property means changing its

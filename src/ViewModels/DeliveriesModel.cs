@@ -193,15 +193,15 @@ namespace FusionClientApp.ViewModels
                             break;
                     }
 
-                    item.LineFour = (string.Format("{0}, Delivery Time - {1:t} {2}",
-                        item.DriverName, item.OnSite, item.Type));
+                    item.LineFour = string.Format("{0}, Delivery Time - {1:t} {2}",
+                        item.DriverName, item.OnSite, item.Type);
 
                     // Events without a start date are built but added to no list, so they never
                     // appear.
                     if (d.EventStart.HasValue) {
                         // In a custom format "/" is the current culture's date separator, not a
                         // literal slash.
-                        item.LineThree = (string.Format("Event Date: {0}", new object[] { d.EventStart.Value.Date.ToString("MM/dd/yyyy") }));
+                        item.LineThree = string.Format("Event Date: {0}", d.EventStart.Value.Date.ToString("MM/dd/yyyy"));
                         
                         DateTime eventStart = d.EventStart.Value;
                         // Buckets are fixed against the local clock at load time. Items do not

@@ -190,24 +190,24 @@ namespace FusionClientApp.ViewModels
         /// and FdActArrive set but no FdActComplete is Arrived. An unknown type counts as
         /// Scheduled.
         /// </summary>
-        public DeliveryStatus GetDeliveryStatus(Models.EventModel eventView)
+        public DeliveryStatus GetDeliveryStatus(Models.EventModel eventModel)
         {
             try
             {
-                switch (eventView.Delivery.Type)
+                switch (eventModel.Delivery.Type)
                 {
                     case "E":
-                        if (eventView.Delivery.EqActComplete != null) return DeliveryStatus.Completed;
-                        if (eventView.Delivery.EqActArrive != null) return DeliveryStatus.Arrived;
-                        return eventView.Delivery.EqActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
+                        if (eventModel.Delivery.EqActComplete != null) return DeliveryStatus.Completed;
+                        if (eventModel.Delivery.EqActArrive != null) return DeliveryStatus.Arrived;
+                        return eventModel.Delivery.EqActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
                     case "F":
-                        if (eventView.Delivery.FdActComplete != null) return DeliveryStatus.Completed;
-                        if (eventView.Delivery.FdActArrive != null) return DeliveryStatus.Arrived;
-                        return eventView.Delivery.FdActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
+                        if (eventModel.Delivery.FdActComplete != null) return DeliveryStatus.Completed;
+                        if (eventModel.Delivery.FdActArrive != null) return DeliveryStatus.Arrived;
+                        return eventModel.Delivery.FdActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
                     case "P":
-                        if (eventView.Delivery.PuActComplete != null) return DeliveryStatus.Completed;
-                        if (eventView.Delivery.PuActArrive != null) return DeliveryStatus.Arrived;
-                        return eventView.Delivery.PuActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
+                        if (eventModel.Delivery.PuActComplete != null) return DeliveryStatus.Completed;
+                        if (eventModel.Delivery.PuActArrive != null) return DeliveryStatus.Arrived;
+                        return eventModel.Delivery.PuActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
                     default:
                         return DeliveryStatus.Scheduled;
                 }
@@ -342,9 +342,6 @@ namespace FusionClientApp.ViewModels
             try
             {
                 ErrorMsg = string.Empty;
-                var latitude = Convert.ToDouble(Item.Latitude);
-                var longtitude = Convert.ToDouble(Item.Longtitude);
-
                 var label = (!String.IsNullOrEmpty(Item.Location)) ? Item.Location : " ";
 
                 await CrossExternalMaps.Current.NavigateTo(label, Item.Address1, Item.City, Item.State, Item.ZipCode, Item.Country, "", NavigationType.Default);

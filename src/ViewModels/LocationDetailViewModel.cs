@@ -105,15 +105,15 @@ namespace FusionClientApp.ViewModels
                 if (IsDataLoaded) return;
 
                 // A delivery without RoomPk, Customer or DriverName matches no stop.
-                var delDatas = App.TodaysDeliveries
+                var deliveries = App.TodaysDeliveries
                     .Where(d => d.RoomPk == roomPk && d.Customer == customer && d.DriverName == driver && d.OnSite == onSite);
                 Items.Clear();
-                foreach (var data in delDatas)
+                foreach (var delivery in deliveries)
                 {
                     // Details are fetched one at a time, so Items keeps the order of the matches.
                     // A failed fetch adds nothing. ErrorMsg is cleared at the start of each fetch,
                     // so only the last fetch's message remains.
-                    await GetDetails(data.EventId, data.Type);
+                    await GetDetails(delivery.EventId, delivery.Type);
                 }
                 // Item becomes the first loaded delivery, or null when nothing matched or every
                 // fetch failed. IsDataLoaded is set either way.
@@ -210,24 +210,24 @@ namespace FusionClientApp.ViewModels
         /// Latest recorded stage wins: Complete, then Arrive, then Leave, for the delivery's own
         /// type. An unknown type counts as Scheduled.
         /// </summary>
-        public DeliveryStatus GetDeliveryStatus(EventModel eventView)
+        public DeliveryStatus GetDeliveryStatus(EventModel eventModel)
         {
             try
             {
-                switch (eventView.Delivery.Type)
+                switch (eventModel.Delivery.Type)
                 {
                     case "E":
-                        if (eventView.Delivery.EqActComplete != null) return DeliveryStatus.Completed;
-                        if (eventView.Delivery.EqActArrive != null) return DeliveryStatus.Arrived;
-                        return eventView.Delivery.EqActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
+                        if (eventModel.Delivery.EqActComplete != null) return DeliveryStatus.Completed;
+                        if (eventModel.Delivery.EqActArrive != null) return DeliveryStatus.Arrived;
+                        return eventModel.Delivery.EqActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
                     case "F":
-                        if (eventView.Delivery.FdActComplete != null) return DeliveryStatus.Completed;
-                        if (eventView.Delivery.FdActArrive != null) return DeliveryStatus.Arrived;
-                        return eventView.Delivery.FdActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
+                        if (eventModel.Delivery.FdActComplete != null) return DeliveryStatus.Completed;
+                        if (eventModel.Delivery.FdActArrive != null) return DeliveryStatus.Arrived;
+                        return eventModel.Delivery.FdActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
                     case "P":
-                        if (eventView.Delivery.PuActComplete != null) return DeliveryStatus.Completed;
-                        if (eventView.Delivery.PuActArrive != null) return DeliveryStatus.Arrived;
-                        return eventView.Delivery.PuActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
+                        if (eventModel.Delivery.PuActComplete != null) return DeliveryStatus.Completed;
+                        if (eventModel.Delivery.PuActArrive != null) return DeliveryStatus.Arrived;
+                        return eventModel.Delivery.PuActLeave != null ? DeliveryStatus.Enroute : DeliveryStatus.Scheduled;
                     default:
                         return DeliveryStatus.Scheduled;
                 }
@@ -270,15 +270,15 @@ namespace FusionClientApp.ViewModels
 
                 // The id list is built from Items as it is when the update is sent. Three loaded
                 // events give three ids in one request.
-                List<int> eventpks = new List<int>();
+                List<int> eventPks = new List<int>();
                 foreach (var item in Items)
                 {
-                    eventpks.Add(item.EventId);
+                    eventPks.Add(item.EventId);
                 }
-                LocationView lv = new LocationView()
-                { EventPks = eventpks, EventView = eventView };
+                LocationView locationView = new LocationView()
+                { EventPks = eventPks, EventView = eventView };
 
-                var json = JsonConvert.SerializeObject(lv);
+                var json = JsonConvert.SerializeObject(locationView);
                 string putUrl = string.Format("{0}Location/{1}", App.CurrentSettings.WebServiceUrl, 0);
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(putUrl);
                 httpWebRequest.Method = HttpWebRequestExtensions.HttpMethod.Put;
@@ -366,9 +366,6 @@ namespace FusionClientApp.ViewModels
             try
             {
                 ErrorMsg = string.Empty;
-                var latitude = Convert.ToDouble(Item.Latitude);
-                var longtitude = Convert.ToDouble(Item.Longtitude);
-
                 var label = (!String.IsNullOrEmpty(Item.Location)) ? Item.Location : " ";
 
                 await CrossExternalMaps.Current.NavigateTo(label, Item.Address1, Item.City, Item.State, Item.ZipCode, Item.Country, "", NavigationType.Default);

@@ -174,38 +174,38 @@ namespace FusionClientApp.ViewModels
                     }
                     App.TodaysDeliveries.Add(deliveryInfo);
 
-                    var city = new ItemView();
-                    city.DriverName = deliveryInfo.DriverName;
-                    city.Id = item.Delivery.RoomPk ?? 0;
-                    city.LineOne = item.Location.TrimOrDefault();
-                    city.LineTwo = item.EventName;
-                    city.Status = item.Status;
-                    city.Type = item.Delivery.Type;
-                    switch (city.Type)
+                    var location = new ItemView();
+                    location.DriverName = deliveryInfo.DriverName;
+                    location.Id = item.Delivery.RoomPk ?? 0;
+                    location.LineOne = item.Location.TrimOrDefault();
+                    location.LineTwo = item.EventName;
+                    location.Status = item.Status;
+                    location.Type = item.Delivery.Type;
+                    switch (location.Type)
                     {
                         case "E":
-                            city.OnSite = item.Delivery.EquipmentOnsite;
+                            location.OnSite = item.Delivery.EquipmentOnsite;
                             break;
                         case "F":
-                            city.OnSite = item.Delivery.FoodOnsite;
+                            location.OnSite = item.Delivery.FoodOnsite;
                             break;
                         case "P":
-                            city.OnSite = item.Delivery.PickupOnsite;
+                            location.OnSite = item.Delivery.PickupOnsite;
                             break;
                     }
-                    city.LineThree = string.Format("{0} - {1:t} {2}", city.DriverName, city.OnSite, city.Type);
+                    location.LineThree = string.Format("{0} - {1:t} {2}", location.DriverName, location.OnSite, location.Type);
 
                     if (item.EventStart != null)
                     {
                         if (item.EventStart.Value.Date > DateTime.Now.Date)
                         {
-                            FutureItems.Add(city);
-                            FutureItemView.TodayAndFutureItems.Add(city);
+                            FutureItems.Add(location);
+                            FutureItemView.TodayAndFutureItems.Add(location);
                         }
                         else
                         {
-                            TodayItems.Add(city);
-                            TodayItemView.TodayAndFutureItems.Add(city);
+                            TodayItems.Add(location);
+                            TodayItemView.TodayAndFutureItems.Add(location);
 
                         }
                     }
@@ -220,8 +220,8 @@ namespace FusionClientApp.ViewModels
         public void Sort(SortType sortBy)
         {
 
-            IEnumerable<ItemView> sortedList = isTodayEvents ? TodayItemView.TodayAndFutureItems.ToList<ItemView>() :
-                FutureItemView.TodayAndFutureItems.ToList<ItemView>();
+            IEnumerable<ItemView> sortedList = isTodayEvents ? TodayItemView.TodayAndFutureItems.ToList() :
+                FutureItemView.TodayAndFutureItems.ToList();
             switch (sortBy)
             {
                 case SortType.Customer:
