@@ -71,7 +71,7 @@ namespace FusionClientApp.Views
 		/// The carousel positions assume the order past, today, future: 0, 1 and 2 must match the
 		/// order of the carousel's items.
 		/// </summary>
-		void SetCarouselItemsPosition(DeliveriesModel obj)
+		void SetCarouselItemsPosition(DeliveriesModel sender)
 		{
 			try
 			{

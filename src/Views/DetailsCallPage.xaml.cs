@@ -17,7 +17,7 @@ namespace FusionClientApp.Views
 		/// Starts empty so a call made before any view model is supplied still passes a non-null
 		/// display name.
 		/// </summary>
-		private string DilerName = "";
+		private string DialerName = "";
 
 		/// <summary>
 		/// This constructor leaves the navigation bar visible and no number or name filled in.
@@ -40,7 +40,7 @@ namespace FusionClientApp.Views
 					this.DetailViewModel = detailViewModel;
 					lblEditCallText.Text = string.Format("Make sure the number for {0} is correct. Add a country or area code if necessary", detailViewModel.Item.InCharge);
 					txtEditCall.Text = detailViewModel.Item.Phone;
-					this.DilerName = this.DetailViewModel.Item.InCharge;
+					this.DialerName = this.DetailViewModel.Item.InCharge;
 				}
 			}
 			catch (Exception ex)
@@ -60,7 +60,7 @@ namespace FusionClientApp.Views
 					this.LocationDetailViewModel = locationDetailViewModel;
 					lblEditCallText.Text = string.Format("Make sure the number for {0} is correct. Add a country or area code if necessary", locationDetailViewModel.Item.InCharge);
 					txtEditCall.Text = locationDetailViewModel.Item.Phone;
-					this.DilerName = this.LocationDetailViewModel.Item.InCharge;
+					this.DialerName = this.LocationDetailViewModel.Item.InCharge;
 				}
 			}
 			catch (Exception ex)
@@ -82,7 +82,7 @@ namespace FusionClientApp.Views
 					{
 						// The number is taken from the edit box, so corrections typed by the user
 						// are what gets dialled.
-						dialer.MakePhoneCall(txtEditCall.Text, this.DilerName);
+						dialer.MakePhoneCall(txtEditCall.Text, this.DialerName);
 					}
 				}
 			}

@@ -37,7 +37,7 @@ namespace FusionClientApp.Views
         {
             InitializeComponent();
         }
-        public DetailsPage(int selectedItem, string type, DateTime? onSite)
+        public DetailsPage(int eventId, string type, DateTime? onSite)
         {
             try
             {
@@ -47,7 +47,7 @@ namespace FusionClientApp.Views
                 ViewModel = new DetailViewModel();
                 // Shared app-wide: OnAppearing and the photo upload both read this id, so it must
                 // be set before the page appears.
-                App.CurrentEventId = selectedItem;
+                App.CurrentEventId = eventId;
                 _type = type;
                 // A null or DateTime.MinValue time counts as not on site; ViewModel.OnSite then
                 // keeps its default.
@@ -329,12 +329,12 @@ namespace FusionClientApp.Views
                     try
                     {
                         HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-                        Stream _body = (Stream)request.EndGetRequestStream(asynchronousResult);
+                        Stream body = request.EndGetRequestStream(asynchronousResult);
                         byte[] data = System.Text.Encoding.UTF8.GetBytes(json);
-                        _body.Write(data, 0, data.Length);
+                        body.Write(data, 0, data.Length);
                         // The body stream must be closed before asking for the response, so the
                         // request is complete.
-                        _body.Dispose();
+                        body.Dispose();
                         httpWebRequest.BeginGetResponse(new AsyncCallback(GetResponseCallback), request);
                     }
                     catch (Exception ex)
@@ -365,8 +365,8 @@ namespace FusionClientApp.Views
 
                 if (response != null)
                 {
-                    StreamReader streamReader1 = new StreamReader(response.GetResponseStream());
-                    string responseString = streamReader1.ReadToEnd();
+                    StreamReader streamReader = new StreamReader(response.GetResponseStream());
+                    string responseString = streamReader.ReadToEnd();
 
                     // Any non-blank body counts as success; an empty body is reported as a
                     // failure.
@@ -380,7 +380,7 @@ namespace FusionClientApp.Views
                     }
 
                     // close the stream object
-                    streamReader1.Dispose();
+                    streamReader.Dispose();
                     response.Dispose();
                 }
             }
@@ -400,7 +400,7 @@ namespace FusionClientApp.Views
             try
             {
                 stackSlider.IsVisible = false;
-                Navigation.PushAsync(new About(), animated: true); ;
+                Navigation.PushAsync(new About(), animated: true);
             }
             catch (Exception ex)
             {

@@ -19,12 +19,12 @@ namespace FusionClientApp.Views
             weightToSave = 0;
         }
 
-        public DetailsWeightView(string ItemType)
+        public DetailsWeightView(string itemType)
         {
             InitializeComponent();
             weightToSave = 0;
             // "D" gives the outbound wording; any other type, including null, gives inbound.
-            lblText.Text = string.Format("Please enter the {0} weight:", ItemType == "D" ? "outbound" : "inbound");
+            lblText.Text = string.Format("Please enter the {0} weight:", itemType == "D" ? "outbound" : "inbound");
         }
 
         void CloseGrid()

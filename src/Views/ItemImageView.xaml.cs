@@ -15,12 +15,12 @@ namespace FusionClientApp.Views
 			InitializeComponent();
 		}
 
-		public ItemImageView(string orderItemImage,string ItemName)
+		public ItemImageView(string orderItemImage,string itemName)
 		{
 			try
 			{
 				InitializeComponent();
-				lblItemName.Text = ItemName;
+				lblItemName.Text = itemName;
 				imgOrderItem.Source = ImageSource.FromFile(orderItemImage);
 			}
 

@@ -91,22 +91,22 @@ namespace FusionClientApp.Views
 			request.Headers["Authorization"] = App.AuthorizationHeader;			
 			try
 			{           
-				var response =(HttpWebResponse) await request.GetResponseAsync();
+				var response = await request.GetResponseAsync();
 				var responseStream = response.GetResponseStream();
 				string responseJson;
 				using (var sr = new StreamReader(responseStream))
 					responseJson = sr.ReadToEnd();
 				responseStream.Dispose();
           
-				var Event = JsonConvert.DeserializeObject<EventModel>(responseJson);
-				if (Event != null)
+				var eventModel = JsonConvert.DeserializeObject<EventModel>(responseJson);
+				if (eventModel != null)
 				{
-                    List<DeliveryBusiness.ItemView> items = new List<DeliveryBusiness.ItemView>();              
+                    List<ItemView> items = new List<ItemView>();              
                     // A null OrderItems throws here and ends in the alert below, leaving
                     // isDataLoaded false.
-                    foreach (var orderItem in Event.OrderItems)
+                    foreach (var orderItem in eventModel.OrderItems)
                     {
-                        DeliveryBusiness.ItemView item = new DeliveryBusiness.ItemView();    
+                        ItemView item = new ItemView();    
                         // Only pk, description, notes (taken from ContractNotes) and quantity
                         // reach the list.
                         item.ItemPk = orderItem.ItemPk;
@@ -143,11 +143,11 @@ namespace FusionClientApp.Views
         /// Returns null after showing an alert when the request or parsing fails; callers then
         /// treat it as having no photo.
         /// </summary>
-        private async Task<EquipmentModel> GetOrderItemImagePhotoFK(int _EquipmentId)
+        private async Task<EquipmentModel> GetOrderItemImagePhotoFK(int equipmentId)
 		{
 			EquipmentModel equipmentModel = null;
 			UserDialogs.Instance.ShowLoading("Loading...");
-            var request = (HttpWebRequest)WebRequest.Create(string.Format("{0}Equipment/Id/{1}", App.CurrentSettings.WebServiceUrl, _EquipmentId));
+            var request = (HttpWebRequest)WebRequest.Create(string.Format("{0}Equipment/Id/{1}", App.CurrentSettings.WebServiceUrl, equipmentId));
 			
 			request.Method = HttpMethod.Get;
 			request.Accept = "application/json";
@@ -155,7 +155,7 @@ namespace FusionClientApp.Views
             
 			try
 			{
-				var response = (HttpWebResponse)await request.GetResponseAsync();
+				var response = await request.GetResponseAsync();
 				var responseStream = response.GetResponseStream();
 				string responseJson;
 				using (var sr = new StreamReader(responseStream))
@@ -183,7 +183,7 @@ namespace FusionClientApp.Views
             return equipmentModel;
 		}
 
-        private async Task GetOrderItemImage(int ItemPk, string ItemName, int? photoFK)
+        private async Task GetOrderItemImage(int itemPk, string itemName, int? photoFK)
         {
             try
             {
@@ -198,8 +198,6 @@ namespace FusionClientApp.Views
                 {
                     try
                     {
-                        var httpWebRequest = request;
-
                         // The POST carries an empty body, so zero bytes are written.
                         var postData = "";                
                         var postBytes = Encoding.UTF8.GetBytes(postData);
@@ -208,7 +206,7 @@ namespace FusionClientApp.Views
                         stream.Dispose();
                         // The item travels with the request, so a later tap on another item
                         // cannot change where this photo is saved or whose name it shows.
-                        request.BeginGetResponse(result => GetResponseCallback(result, ItemPk, ItemName), httpWebRequest);
+                        request.BeginGetResponse(result => GetResponseCallback(result, itemPk, itemName), request);
                     }
                     catch (Exception ex)
                     {

@@ -49,7 +49,7 @@ namespace FusionClientApp.Views
 			InitializeComponent ();
 		}
 
-        public LocationDetailPage(int selectedItem, string customer, DateTime? onSite, string driver)
+        public LocationDetailPage(int roomPk, string customer, DateTime? onSite, string driver)
 		{
 		    try
 		    {
@@ -58,7 +58,7 @@ namespace FusionClientApp.Views
 		        lblApplicationTitle.Text = LocalizedStrings.ApplicationTitle;
 
 		        ViewModel = new LocationDetailViewModel();
-		        RoomPk = selectedItem;
+		        RoomPk = roomPk;
                 Customer = customer;
                 Driver = driver;
                 OnSite = onSite;
@@ -75,8 +75,8 @@ namespace FusionClientApp.Views
             {
                 base.OnAppearing();
                 // BindingContext is set only after the deliveries load. OnAppearing runs each time
-                // the page shows again, e.g. on return from the signature page, so the list
-                // reloads each time.
+                // the page shows again, e.g. on return from the signature page, but IsDataLoaded
+                // makes the list load only once.
                 await ViewModel.GetSelectedDeliveries(RoomPk, Customer, Driver, OnSite);
                 BindingContext = ViewModel;
             }
@@ -179,7 +179,7 @@ namespace FusionClientApp.Views
                     stackSlider.IsVisible = true;
                     // Grows the menu's height from 0 to 120 over 250 ms, in 16 ms steps, with a
                     // cubic ease-out.
-                    stackSlider.Animate("invis", input => stackSlider.HeightRequest = input, 00, 120, 16, 250, Easing.CubicOut);
+                    stackSlider.Animate("invis", input => stackSlider.HeightRequest = input, 0, 120, 16, 250, Easing.CubicOut);
                 }
                 else
                 {
@@ -248,7 +248,7 @@ namespace FusionClientApp.Views
                 }
 
                 // An empty note sends nothing. Otherwise the note goes out as a POD event with a
-                // quantity of 0.
+                // weight of 0.
                 if (e.Element.GetType().Name.Contains("DetailsNoteView") && !string.IsNullOrEmpty(DetailsNoteView.noteToSave))
                 {
                     ViewModel.Note = DetailsNoteView.noteToSave;
@@ -302,7 +302,7 @@ namespace FusionClientApp.Views
                 file.Dispose();
 
                 string data = Convert.ToBase64String(bytes);
-                var sfv = new StoredFileView
+                var storedFile = new StoredFileView
                 {
                     EventId = 0,
                     StaffId = App.CurrentUser.StaffId,
@@ -311,7 +311,7 @@ namespace FusionClientApp.Views
                     Data = data
                 };
 
-                var view = new LocationStoredFileView() { EventInfo = LocationDetailViewModel.EventInfo, StoredFileView = sfv };
+                var view = new LocationStoredFileView() { EventInfo = LocationDetailViewModel.EventInfo, StoredFileView = storedFile };
 
                 // Not awaited. The outcome is reported later from GetResponseCallback, not here.
                 SendPhoto(view);
@@ -392,9 +392,9 @@ namespace FusionClientApp.Views
                 if (response != null)
                 {
                     var stream = response.GetResponseStream();
-                    var streamRead = new StreamReader(stream);
+                    var streamReader = new StreamReader(stream);
 
-                    string content = streamRead.ReadToEnd();
+                    string content = streamReader.ReadToEnd();
 
                     if (content != null && !String.IsNullOrWhiteSpace(content))
                     {
@@ -413,7 +413,7 @@ namespace FusionClientApp.Views
 
                     //Dispose everthing
                     stream.Dispose();
-                    streamRead.Dispose();
+                    streamReader.Dispose();
                     response.Dispose();
                 }
             }

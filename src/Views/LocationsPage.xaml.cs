@@ -49,7 +49,7 @@ namespace FusionClientApp.Views
         }
 
         /// <summary>
-        /// Reloads the data each time the page appears, including on return from a pushed page.
+        /// Loads the data on the first appearance; IsDataLoaded keeps later appearances from reloading.
         /// </summary>
         protected override void OnAppearing()
         {
