@@ -53,7 +53,7 @@ namespace FusionClientApp.Views
                 // keeps its default.
                 if (onSite != null && onSite != DateTime.MinValue)
                 {
-                    ViewModel.OnSite = Convert.ToDateTime(onSite);
+                    ViewModel.OnSite = onSite.Value;
                 }
             }
             catch (Exception ex)
