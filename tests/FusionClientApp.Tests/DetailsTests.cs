@@ -19,7 +19,7 @@ namespace FusionClientApp.Tests
             return (driver, await driver.OpenEventAsync(eventId));
         }
 
-        static Task StatusSent(DetailsPage page, AppDriver driver, System.Func<bool> condition = null)
+        static Task StatusSent(DetailsPage page, System.Func<bool> condition = null)
         {
             return AppDriver.Raised(h => page.ViewModel.DeliveryStatusChanged += h, h => page.ViewModel.DeliveryStatusChanged -= h, condition);
         }
@@ -85,10 +85,10 @@ namespace FusionClientApp.Tests
             }
             var updates = driver.Store.FindEvent(1002).Updates;
 
-            var sent = StatusSent(page, driver);
+            var sent = StatusSent(page);
             await EnterWeight("12.3");
             await sent;
-            sent = StatusSent(page, driver, () => updates.Any(u => u.Weight == 20));
+            sent = StatusSent(page, () => updates.Any(u => u.Weight == 20));
             await EnterWeight("heavy");
             await EnterWeight("20");
             await sent;
@@ -113,12 +113,12 @@ namespace FusionClientApp.Tests
             Task<DetailsNoteView> OpenNote() => driver.OverlayAsync<DetailsNoteView>(page, "enter note");
             var updates = driver.Store.FindEvent(1002).Updates;
 
-            var sent = StatusSent(page, driver);
+            var sent = StatusSent(page);
             var note = await OpenNote();
             note.FindByName<Editor>("txtNote").Text = "Left at reception";
             driver.Tap(note, "Accept");
             await sent;
-            sent = StatusSent(page, driver, () => updates.Any(u => u.Note == "Second note"));
+            sent = StatusSent(page, () => updates.Any(u => u.Note == "Second note"));
             driver.Tap(await OpenNote(), "Cancel");
             note = await OpenNote();
             note.FindByName<Editor>("txtNote").Text = "Second note";
@@ -151,7 +151,7 @@ namespace FusionClientApp.Tests
 
             foreach (var status in new[] { DeliveryStatus.Enroute, DeliveryStatus.Arrived, DeliveryStatus.Completed })
             {
-                var sent = StatusSent(page, driver);
+                var sent = StatusSent(page);
                 page.ViewModel.UpdateEventStatus();
                 await sent;
                 Assert.Equal(status, page.ViewModel.Item.Status);
